@@ -4,11 +4,8 @@ using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Undo;
-using Grasshopper.Kernel.Undo.Actions;
-using Grasshopper.Kernel.Special;
 using Grasshopper.GUI.Canvas;
 using GH_IO.Serialization;
-using GH_IO.Types;
 using Newtonsoft.Json;
 using rh = Rhino;
 

@@ -20,33 +20,37 @@ namespace App.Layers
     }
     public class LayerInfo
     {
-        public Guid LayerId { get; set; }
-        public string LayerName { get; set; }
-        public Color LayerColor { get; set; }
-        public int LayerWidth { get; set; }
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public Color Color { get; set; }
+        public int Width { get; set; }
+
+        /// <summary>The layer settings dialog's name for Width.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public int Weight { get => Width; set => Width = value; }
 
         public LayerInfo(string name, Color color, int width)
         {
-            LayerId = Guid.NewGuid();
-            LayerName = name;
-            LayerColor = color;
-            LayerWidth = width;
+            Id = Guid.NewGuid();
+            Name = name;
+            Color = color;
+            Width = width;
         }
 
         public LayerInfo() { }
 
         public static LayerInfo GetLayerByName(string layerName)
         {
-            return WireManager.Wires.Values.FirstOrDefault(l => l.LayerName.Equals(layerName, StringComparison.OrdinalIgnoreCase));
+            return WireManager.Wires.Values.FirstOrDefault(l => l.Name.Equals(layerName, StringComparison.OrdinalIgnoreCase));
         }
     }
     internal readonly struct WireConnection : IEquatable<WireConnection>
     {
         private readonly IGH_Param Item1;
         private readonly IGH_Param Item2;
-        public IGH_Param FirstParam()
+        public IGH_Param GetSource()
             => Item1;
-        public IGH_Param SecondParam()
+        public IGH_Param GetTarget()
             => Item2;
 
         public WireConnection(IGH_Param source, IGH_Param target)
@@ -57,7 +61,7 @@ namespace App.Layers
 
         public bool Equals(WireConnection other)
         {
-            return this.FirstParam() == other.FirstParam() && this.SecondParam() == other.SecondParam();
+            return this.GetSource() == other.GetSource() && this.GetTarget() == other.GetTarget();
         }
 
         public override bool Equals(object obj)
@@ -71,9 +75,9 @@ namespace App.Layers
             {
                 int hash = 17;
                 // Multiple by some prime number
-                hash = hash * 23 + (FirstParam()?.GetHashCode() ?? 0);
+                hash = hash * 23 + (GetSource()?.GetHashCode() ?? 0);
                 // Multiple by some other prime number
-                hash = hash * 23 + (SecondParam()?.GetHashCode() ?? 0);
+                hash = hash * 23 + (GetTarget()?.GetHashCode() ?? 0);
                 return hash;
             }
         }
@@ -90,7 +94,7 @@ namespace App.Layers
     }
     public class WireRecord
     {
-        public Guid WireId { get; set; }
+        public Guid LayerId { get; set; }
         public Guid SourceId { get; set; }
         public Guid TargetId { get; set; }
     }
@@ -278,6 +282,45 @@ namespace App.Layers
 
         internal static System.String Text43()
             => DecodeString(Text43Data);
+
+        internal static System.String StartTrialLabel()
+            => "Start Trial";
+
+        internal static System.String TrialStartedMessage()
+            => "Your Katzz trial has started.";
+
+        internal static System.String TrialFailedMessage()
+            => "The trial could not be started. Check your connection and try again.";
+
+        internal static System.String NoticeTitle()
+            => "Katzz";
+
+        internal static System.String ErrorTitle()
+            => "Katzz Error";
+
+        internal static System.String ActivateLabel()
+            => "Activate License...";
+
+        internal static System.String CheckLicenseLabel()
+            => "Check License";
+
+        internal static System.String VerifiedText()
+            => "License verified";
+
+        internal static System.String LicenseStatusText()
+            => "status:";
+
+        internal static System.String StatusValueText()
+            => "active";
+
+        internal static System.String NotActivatedMessage()
+            => "Katzz is not activated on this device. Use Activate License from the Katzz menu.";
+
+        internal static System.String LicenseRevokedMessage()
+            => "The Katzz license could not be verified and has been deactivated on this device.";
+
+        internal static System.String GetLicenseMessage()
+            => "Katzz is not licensed. Start a trial or activate a license from the Katzz menu.";
 
         private static byte GetStaticKey()
         {

@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Undo;
-using Grasshopper.Kernel.Undo.Actions;
 using Grasshopper.GUI.Canvas;
-using Grasshopper.Kernel.Parameters;
 using Grasshopper;
 
 namespace App.Layers

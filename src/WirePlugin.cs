@@ -2,7 +2,6 @@ using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Rhino;
 using System;
 using System.Threading.Tasks;

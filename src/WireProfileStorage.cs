@@ -265,7 +265,7 @@ namespace App.Layers
         /// <summary>
         /// Disk path to the folder holding the profile file, project files and counter.
         /// </summary>
-        private static readonly string DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Elmero");
+        internal static readonly string DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Elmero");
 
         /// <summary>
         /// Disk path to the wire profiles configuration file storing the available profiles.
