@@ -107,7 +107,7 @@ namespace App.Layers
             // selected connection from the manager and leaves the actual wires connected.
             if (n.Button == MouseButtons.Left && this.mouseDownLocation.Equals(n.Location))
             {
-                foreach (WireConnection current in this.manager.GetConnections())
+                foreach (WireConnection current in this.manager.GetConnections().ToList())
                 {
                     this.manager.RemoveConnection(current);
                 }

@@ -376,7 +376,7 @@ namespace App.Layers
             var toRemove = new List<WireConnection>();
             var needSave = false;
 
-            foreach (var wire in this.Connections)
+            foreach (var wire in this.Connections.ToList())
             {
                 var sourceId = wire.GetSource().InstanceGuid;
                 var targetId = wire.GetTarget().InstanceGuid;

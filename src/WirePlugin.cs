@@ -134,7 +134,7 @@ namespace App.Layers
                     Instances.ActiveCanvas.RemoveAllTagArtists();
                 }
 
-                controller.RebuildWires(e.NewDocument);
+                controller?.RebuildWires(e.NewDocument);
             }
         }
     }

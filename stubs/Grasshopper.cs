@@ -116,8 +116,10 @@ namespace Grasshopper.GUI.Canvas
             Invalidate();
         }
 
-        /// <summary>A fresh context menu for the canvas.</summary>
-        public ToolStripDropDownMenu CanvasOldSchoolMenu() => new ContextMenuStrip();
+        /// <summary>A fresh context menu for the canvas; the last one handed out stays readable.</summary>
+        public ToolStripDropDownMenu CanvasOldSchoolMenu() => OldSchoolMenu = new ContextMenuStrip();
+
+        public ToolStripDropDownMenu OldSchoolMenu { get; private set; }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
