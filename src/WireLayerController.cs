@@ -398,7 +398,7 @@ namespace App.Layers
                     this.manager.TagConnections(value.LayerId);
                 }
             }
-            this.manager.Connections.Clear();
+            this.manager.ClearSelection();
             WireManager.SetSuspended(false);
             Instances.InvalidateCanvas();
         }
