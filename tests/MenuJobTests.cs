@@ -57,13 +57,13 @@ namespace Katzz.Tests
                     var buttons = dialog.Children.OfType<Eto.Forms.Button>().ToList();
                     dialog.Children.OfType<TextBox>().Single().Text = "K-2";
                     dialog.Closed += (sender, e) => result = dialog.Result;
-                    Press(buttons.Single(b => b.Text == "Activate"));
+                    Ui.Press(buttons.Single(b => b.Text == "Activate"));
                     var wait = new UITimer { Interval = 0.05 };
                     wait.Elapsed += (sender, e) =>
                     {
                         if (Ui.MessageBoxes.Count == 0) return;
                         wait.Stop();
-                        Press(buttons.Single(b => b.Text == "Cancel"));
+                        Ui.Press(buttons.Single(b => b.Text == "Cancel"));
                     };
                     wait.Start();
                 });
@@ -77,9 +77,6 @@ namespace Katzz.Tests
                 Assert.NotNull(session.MenuItem(Messages.ActivateLabel()));
             }
         });
-
-        private static void Press(Eto.Forms.Button button) =>
-            typeof(Eto.Forms.Button).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(button, new object[] { System.EventArgs.Empty });
 
         [Fact]
         public void CheckLicenseRefusedRevokesWhileActivatedAndWarnsWhenNot() => Ui.Run(() =>

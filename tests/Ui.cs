@@ -17,6 +17,9 @@ namespace Katzz.Tests
 
         public static readonly List<string> MessageBoxes = new List<string>();
 
+        private static Exception modalFailure;
+        private static UITimer waiting;
+
         static Ui()
         {
             var ready = new ManualResetEventSlim();
@@ -40,9 +43,18 @@ namespace Katzz.Tests
             {
                 work.Add(() =>
                 {
-                    try { body(); }
+                    try
+                    {
+                        body();
+                        if (modalFailure != null) throw new Exception("Failed inside a modal dialog.", modalFailure);
+                    }
                     catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-                    finally { done.Set(); }
+                    finally
+                    {
+                        waiting?.Stop();
+                        modalFailure = null;
+                        done.Set();
+                    }
                 });
                 done.Wait();
             }
@@ -62,10 +74,13 @@ namespace Katzz.Tests
             }
         }
 
-        /// <summary>Runs the action inside the next modal loop, once the dialog of type T is open.</summary>
+        /// <summary>
+        /// Runs the action inside the next modal loop, once the dialog of type T is open; a failure
+        /// closes the dialog and fails the test.
+        /// </summary>
         public static void WhenOpen<T>(Action<T> action) where T : Window
         {
-            var timer = new UITimer { Interval = 0.05 };
+            var timer = waiting = new UITimer { Interval = 0.05 };
             timer.Elapsed += (sender, e) =>
             {
                 foreach (var window in Application.Instance.Windows)
@@ -73,13 +88,26 @@ namespace Katzz.Tests
                     if (window is T open && open.Visible)
                     {
                         timer.Stop();
-                        action(open);
+                        try { action(open); }
+                        catch (Exception failure)
+                        {
+                            modalFailure = failure;
+                            open.Close();
+                        }
                         return;
                     }
                 }
             };
             timer.Start();
         }
+
+        /// <summary>Clicks an Eto button as a user would.</summary>
+        public static void Press(Button button) => Call(button, "OnClick", EventArgs.Empty);
+
+        /// <summary>Calls a handler that is not public, as its event would.</summary>
+        public static void Call(object target, string handler, params object[] args) =>
+            (target as Type ?? target.GetType()).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static)
+                .Invoke(target is Type ? null : target, args);
 
         private sealed class RecordedMessageBox : MessageBox.IHandler
         {
