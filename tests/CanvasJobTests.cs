@@ -119,16 +119,15 @@ namespace Katzz.Tests
                 session.Click(Session.PointOn(wires[0]));
                 session.Manager.ToggleWire(wires[1].source, wires[1].target, true, false);
                 var edit = (ToolStripMenuItem)session.Editor.MainMenuStrip.Items[1];
-                bool Connected() => wires.All(w => w.target.Sources.Contains(w.source));
 
                 session.Key(Keys.Delete);
-                Assert.True(wires.All(w => !w.target.Sources.Contains(w.source)));
+                Assert.DoesNotContain(wires, w => w.target.Sources.Contains(w.source));
                 Assert.Equal(1, session.Canvas.Document.UndoServer.UndoCount);
 
                 edit.DropDownItems[0].PerformClick();
-                Assert.True(Connected());
+                Assert.All(wires, w => Assert.Contains(w.source, w.target.Sources));
                 edit.DropDownItems[1].PerformClick();
-                Assert.False(wires.Any(w => w.target.Sources.Contains(w.source)));
+                Assert.DoesNotContain(wires, w => w.target.Sources.Contains(w.source));
             }
         });
 
