@@ -132,15 +132,17 @@ namespace Katzz.Tests
         });
 
         [Fact]
-        public void XPrunesTagsOfWiresThatNoLongerExist() => Ui.Run(() =>
+        public void XPrunesTagsOfDisconnectedWiresAndOfObjectsThatLeftTheDocument() => Ui.Run(() =>
         {
             using (var session = new Session(licensed: true))
             {
-                var wire = session.Wires[2];
-                session.Click(Session.PointOn(wire));
+                var (disconnected, removed) = (session.Wires[2], session.Wires[3]);
+                session.Click(Session.PointOn(disconnected));
+                session.Manager.ToggleWire(removed.source, removed.target, true, false);
                 session.Manager.TagConnections(Layer(3).Id);
                 session.Click(Empty);
-                wire.target.RemoveSource(wire.source);
+                disconnected.target.RemoveSource(disconnected.source);
+                session.Canvas.Document.RemoveObject((Grasshopper.Kernel.GH_DocumentObject)removed.target);
 
                 session.Key(Keys.X);
 
