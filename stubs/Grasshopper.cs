@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
@@ -147,9 +148,9 @@ namespace Grasshopper.GUI.Canvas
                 g.FillRectangle(Brushes.WhiteSmoke, box);
                 g.DrawRectangle(Pens.DimGray, box.X, box.Y, box.Width, box.Height);
                 g.DrawString(obj.Name, Font, Brushes.Black, box.X + (obj is IGH_Component ? 16 : 4), box.Y + 3);
-                var grips = obj is IGH_Component c ? c.Params.Input.ConvertAll(p => p.Attributes.InputGrip) : new List<PointF> { obj.Attributes.InputGrip };
-                if (obj is IGH_Component comp) grips.AddRange(comp.Params.Output.ConvertAll(p => p.Attributes.OutputGrip));
-                else grips.Add(obj.Attributes.OutputGrip);
+                var grips = obj is IGH_Component c
+                    ? c.Params.Input.Select(p => p.Attributes.InputGrip).Concat(c.Params.Output.Select(p => p.Attributes.OutputGrip))
+                    : new[] { obj.Attributes.InputGrip, obj.Attributes.OutputGrip };
                 foreach (var grip in grips) g.FillEllipse(Brushes.DimGray, grip.X - 3, grip.Y - 3, 6, 6);
             }
             foreach (var artist in tagArtists) artist.Paint(g);
