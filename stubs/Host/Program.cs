@@ -72,8 +72,9 @@ namespace Host
 
     /// <summary>
     /// While Mono dispatches a menu item's click, the pointer stays with the menu, so a modal Eto
-    /// dialog opened by the click would get no mouse input. The host closes the menu and replays the
-    /// click a moment later instead.
+    /// dialog opened by the click would get no mouse input. The host takes the button-up from the
+    /// menu, releases the pointer the press gave it (else the next click would only release it),
+    /// closes the menu and replays the click a moment later instead.
     /// </summary>
     class MenuClickReplay : IMessageFilter
     {
@@ -83,6 +84,7 @@ namespace Host
         {
             if (m.Msg != WM_LBUTTONUP || !(Control.FromHandle(m.HWnd) is ToolStripDropDown dropDown)) return false;
             if (!(dropDown.GetItemAt(dropDown.PointToClient(Cursor.Position)) is ToolStripMenuItem item) || item.HasDropDownItems || !item.Enabled) return false;
+            dropDown.Capture = false;
             for (var open = dropDown; open != null; open = open.OwnerItem?.Owner as ToolStripDropDown)
                 open.Close(ToolStripDropDownCloseReason.ItemClicked);
             var timer = new Timer { Interval = 100 };
