@@ -12,8 +12,6 @@ namespace Katzz.Tests
     [Collection("Katzz")]
     public class CanvasJobTests
     {
-        private static readonly Point Empty = new Point(5, 400);
-
         private static LayerInfo Layer(int index) => WireProfileStorage.LoadProfile().Layers[index] is var saved ? WireManager.Wires[saved.Id] : null;
 
         private static Guid[] SavedLayers(Session session) =>
@@ -52,7 +50,7 @@ namespace Katzz.Tests
                 Assert.Empty(session.Manager.Connections);
 
                 session.Click(Session.PointOn(a));
-                session.Click(Empty);
+                session.Click(Session.Empty);
                 Assert.Empty(session.Manager.Connections);
                 Assert.Empty(session.Canvas.TagArtists);
             }
@@ -116,8 +114,7 @@ namespace Katzz.Tests
             using (var session = new Session(licensed: true))
             {
                 var wires = session.Wires.Take(2).ToArray();
-                session.Click(Session.PointOn(wires[0]));
-                session.Manager.ToggleWire(wires[1].source, wires[1].target, true, false);
+                session.Select(wires);
                 var edit = (ToolStripMenuItem)session.Editor.MainMenuStrip.Items[1];
 
                 session.Key(Keys.Delete);
@@ -137,10 +134,9 @@ namespace Katzz.Tests
             using (var session = new Session(licensed: true))
             {
                 var (disconnected, removed) = (session.Wires[2], session.Wires[3]);
-                session.Click(Session.PointOn(disconnected));
-                session.Manager.ToggleWire(removed.source, removed.target, true, false);
+                session.Select(disconnected, removed);
                 session.Manager.TagConnections(Layer(3).Id);
-                session.Click(Empty);
+                session.Click(Session.Empty);
                 disconnected.target.RemoveSource(disconnected.source);
                 session.Canvas.Document.RemoveObject((Grasshopper.Kernel.GH_DocumentObject)removed.target);
 
@@ -157,8 +153,7 @@ namespace Katzz.Tests
             using (var session = new Session(licensed: true))
             {
                 var wires = session.Wires.Take(2).ToArray();
-                session.Click(Session.PointOn(wires[0]));
-                session.Manager.ToggleWire(wires[1].source, wires[1].target, true, false);
+                session.Select(wires);
                 session.Manager.TagConnections(Layer(1).Id);
 
                 var point = Session.PointOn(wires[0]);

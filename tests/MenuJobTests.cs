@@ -129,7 +129,7 @@ namespace Katzz.Tests
             {
                 session.Click(Session.PointOn(session.Wires[0]));
                 session.Manager.TagConnections(WireManager.GetState().Layers[1].Id);
-                session.Click(new System.Drawing.Point(5, 400));
+                session.Click(Session.Empty);
                 Assert.Single(session.Canvas.TagArtists);
 
                 var toggle = session.MenuItem("Toggle Display");
@@ -156,13 +156,13 @@ namespace Katzz.Tests
                 Assert.False(funMode.Enabled);
 
                 WireManager.SetRevision(1000);
-                session.Press(new System.Drawing.Point(5, 400));
+                session.Press(Session.Empty);
                 Assert.True(funMode.Enabled);
 
                 session.Click(Session.PointOn(session.Wires[0]));
                 var layer = WireManager.GetState().Layers[2];
                 session.Manager.TagConnections(layer.Id);
-                session.Click(new System.Drawing.Point(5, 400));
+                session.Click(Session.Empty);
                 funMode.PerformClick();
                 session.Manager.RefreshWires();
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using App.Layers;
 using Grasshopper;
@@ -62,6 +61,9 @@ namespace Katzz.Tests
         public (IGH_Param source, IGH_Param target)[] Wires =>
             Canvas.Document.Parameters().SelectMany(t => t.Sources.Select(s => (s, t))).ToArray();
 
+        /// <summary>A point on the canvas with no object or wire near it.</summary>
+        public static readonly Point Empty = new Point(5, 400);
+
         public static Point PointOn((IGH_Param source, IGH_Param target) wire) => Point.Round(GH_Document.WirePath(wire.source, wire.target)[12]);
 
         public void Press(Point at, MouseButtons button = MouseButtons.Left) => Raise("OnMouseDown", new MouseEventArgs(button, 1, at.X, at.Y, 0));
@@ -74,12 +76,18 @@ namespace Katzz.Tests
             Release(at, button);
         }
 
+        /// <summary>Clicks the first wire, then adds the others as Shift+click does.</summary>
+        public void Select(params (IGH_Param source, IGH_Param target)[] wires)
+        {
+            Click(PointOn(wires[0]));
+            foreach (var wire in wires.Skip(1)) Manager.ToggleWire(wire.source, wire.target, true, false);
+        }
+
         public void DoubleClick(Point at) => Raise("OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, at.X, at.Y, 0));
 
         public void Key(Keys key) => Raise("OnKeyDown", new KeyEventArgs(key));
 
-        private void Raise(string handler, EventArgs e) =>
-            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Canvas, new object[] { e });
+        private void Raise(string handler, EventArgs e) => Ui.Call(Canvas, handler, e);
 
         public void Dispose()
         {
