@@ -54,6 +54,7 @@ namespace App.Layers
 
             if (Instances.ActiveCanvas != null)
             {
+                Instances.ActiveCanvas.DocumentChanged -= OnDocumentChanged;
                 Instances.ActiveCanvas.DocumentChanged += OnDocumentChanged;
             }
         }
@@ -101,6 +102,7 @@ namespace App.Layers
             controller = new WireLayerController(canvas);
 
             Instances.CanvasDestroyed += instance.OnCanvasDestroyed;
+            canvas.DocumentChanged -= instance.OnDocumentChanged;
             canvas.DocumentChanged += instance.OnDocumentChanged;
 
             if (canvas.Document != null)
