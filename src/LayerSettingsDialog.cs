@@ -242,8 +242,10 @@ namespace App.Layers
 
             using (var graphics = new Eto.Drawing.Graphics(colorImage))
             {
-                graphics.FillRectangle(new SolidBrush(layerAvaColor),
-                                       new Eto.Drawing.RectangleF(0, 0, 14, 14));
+                using (var brush = new SolidBrush(layerAvaColor))
+                {
+                    graphics.FillRectangle(brush, new Eto.Drawing.RectangleF(0, 0, 14, 14));
+                }
             }
 
             return colorImage;
@@ -443,8 +445,8 @@ namespace App.Layers
             if (e.Item is LayerRow layerViewModel)
             {
                 // Row 0 is the protected default: any edit to its name or checkbox is undone by
-                // forcing the name back to "Default Layer" and its IsActive to null, and nothing
-                // reaches WireManager.
+                // putting back the stored layer's name and setting its IsActive to null, and
+                // nothing reaches WireManager.
                 if (e.Row == 0 && e.Column > 0)
                 {
                     try
@@ -452,7 +454,7 @@ namespace App.Layers
                         // isUpdating is set while row 0 is reset so that edit events raised by the
                         // reset return early instead of running this handler again.
                         this.isUpdating = true;
-                        layerViewModel.Name = "Default Layer";
+                        layerViewModel.Name = WireManager.Wires[layerViewModel.UniqueId].Name;
 
                         if (this.rows.Count > 0)
                         {
