@@ -14,6 +14,7 @@ namespace App.Layers
 {
     internal class WireManager
     {
+        private readonly Random random = new Random();
         private readonly HashSet<GH_TagArtist_WirePainter> painters = new HashSet<GH_TagArtist_WirePainter>();
         public readonly Dictionary<WireConnection, Guid> ConnectionTags = new Dictionary<WireConnection, Guid>();
         public readonly HashSet<WireConnection> Connections = new HashSet<WireConnection>();
@@ -533,7 +534,6 @@ namespace App.Layers
                         // Each wire gets a fresh colour on every refresh, so random-mode colours
                         // change whenever RefreshWires runs. The layer's own colour is restored
                         // after the draw, so the random value is never saved.
-                        var random = new Random();
                         int r = random.Next(0, 256);
                         int g = random.Next(0, 256);
                         int b = random.Next(0, 256);
