@@ -110,7 +110,7 @@ namespace App.Layers
                     // they show the stored value rather than assuming the flip took effect.
                     mi.Checked = WireManager.IsWireVisible();
 
-                    mi.Image = WireManager.IsWireVisible() ? Resources2.ToggleOnImage() : Resources2.ToggleOffImage();
+                    mi.Image = WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage();
                 }
 
                 WireManager.GetInstance()?.RefreshWires();
@@ -119,7 +119,7 @@ namespace App.Layers
             {
                 Checked = (WireManager.IsWireVisible())
             };
-            m_Display.Image = WireManager.IsWireVisible() ? Resources2.ToggleOnImage() : Resources2.ToggleOffImage();
+            m_Display.Image = WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage();
 
             ToolStripMenuItem m_Display2 = m_Display;
             rootMenu.DropDownItems.Add(m_Display2);
@@ -130,13 +130,13 @@ namespace App.Layers
 
             rootMenu.DropDownOpening += OnMenuDropDownOpening;
 
-            rootMenu.DropDownItems.Add("Layer Settings", Resources2.SettingIcon(), (sender, e) =>
+            rootMenu.DropDownItems.Add("Layer Settings", Resources.SettingIcon(), (sender, e) =>
             {
                 var dialog = new LayerSettingsDialog();
                 dialog.ShowModal(RhinoEtoApp.MainWindow);
             });
 
-            if (rootMenu.DropDownItems.Add("FunMode", Resources2.FunModeImage(), (sender, e) =>
+            if (rootMenu.DropDownItems.Add("FunMode", Resources.FunModeImage(), (sender, e) =>
             {
                 WireManager.SetRandomColorMode(!WireManager.IsRandomColorMode());
                 if (sender is ToolStripMenuItem mi)
@@ -161,13 +161,13 @@ namespace App.Layers
             {
                 sm_Info.DropDownItems.Add("Readme", null, (sender, e) =>
                 {
-                    string text = Resources2.ReadmeText();
+                    string text = Resources.ReadmeText();
                     ShowDocument("Plugin README Guide", text);
                 });
 
                 sm_Info.DropDownItems.Add("License", null, (sender, e) =>
                 {
-                    string text = Resources2.LicenseText();
+                    string text = Resources.LicenseText();
                     ShowDocument("Software License Agreement", text);
                 });
             }
@@ -292,7 +292,7 @@ namespace App.Layers
                 mi.Text == "Toggle Display")
             {
                 mi.Checked = WireManager.IsWireVisible();
-                mi.Image = WireManager.IsWireVisible() ? Resources2.ToggleOnImage() : Resources2.ToggleOffImage();
+                mi.Image = WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage();
             }
         }
 

@@ -11,7 +11,7 @@ namespace App.Layers
         public override string Name => "Katzz";
         public override string Version => Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
         public override string AuthorName => "Example Author";
-        public override Bitmap Icon => Resources2.LogoImage();
+        public override Bitmap Icon => Resources.LogoImage();
         public override string Description => "A Grasshopper plugin for direct wire interaction, enabling easy selection, highlighting, and deletion to improve workflow clarity and control.";
         public override Guid Id => new Guid("c8209467-e65f-45ad-8b9c-6d0783188d16");
         public override string AuthorContact => "author@mail.example";

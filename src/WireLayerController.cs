@@ -292,12 +292,12 @@ namespace App.Layers
         {
             GH_DocumentObject.Menu_AppendSeparator(m);
             ToolStripMenuItem toolStripMenuItem = GH_DocumentObject.Menu_AppendItem(m, "Elmero", null);
-            toolStripMenuItem.Image = Resources2.LogoImage();
+            toolStripMenuItem.Image = Resources.LogoImage();
             ToolStripMenuItem toolStripMenuItem2 = new ToolStripMenuItem(WireManager.IsWireVisible() ? "Enabled" : "Disabled")
             {
                 Checked = WireManager.IsWireVisible()
             };
-            toolStripMenuItem2.Image = (WireManager.IsWireVisible() ? Resources2.ToggleOnImage() : Resources2.ToggleOffImage());
+            toolStripMenuItem2.Image = (WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage());
             toolStripMenuItem2.CheckOnClick = false;
             toolStripMenuItem2.Click += delegate (object s, EventArgs args)
             {
@@ -306,7 +306,7 @@ namespace App.Layers
                 Instances.ActiveCanvas?.Refresh();
                 toolStripMenuItem2.Text = (WireManager.IsWireVisible() ? "Enabled" : "Disabled");
                 toolStripMenuItem2.Checked = WireManager.IsWireVisible();
-                toolStripMenuItem2.Image = (WireManager.IsWireVisible() ? Resources2.ToggleOnImage() : Resources2.ToggleOffImage());
+                toolStripMenuItem2.Image = (WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage());
             };
             toolStripMenuItem.DropDownItems.Add(toolStripMenuItem2);
             toolStripMenuItem.DropDownItems.Add(new ToolStripSeparator());

@@ -150,7 +150,7 @@ namespace Katzz.Tests
         public void ReadmeAndLicenseShowTheEmbeddedTexts() => Ui.Run(() =>
         {
             using (new Session(licensed: true))
-            foreach (var (title, text) in new[] { ("Plugin README Guide", Resources2.ReadmeText()), ("Software License Agreement", Resources2.LicenseText()) })
+            foreach (var (title, text) in new[] { ("Plugin README Guide", Resources.ReadmeText()), ("Software License Agreement", Resources.LicenseText()) })
             {
                 string shown = null;
                 Ui.WhenOpen<Dialog>(dialog =>
@@ -165,8 +165,8 @@ namespace Katzz.Tests
 
                 Assert.Equal(text, shown);
             }
-            Assert.Contains("Delete or X", Resources2.ReadmeText());
-            Assert.Contains("licensed, not sold", Resources2.LicenseText());
+            Assert.Contains("Delete or X", Resources.ReadmeText());
+            Assert.Contains("licensed, not sold", Resources.LicenseText());
         });
     }
 }

@@ -3,7 +3,7 @@ namespace App.Layers
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "18.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources2
+    internal class Resources
     {
 
         private static global::System.Resources.ResourceManager resourceMan;
@@ -11,7 +11,7 @@ namespace App.Layers
         private static global::System.Globalization.CultureInfo resourceCulture;
 
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources2()
+        internal Resources()
         {
         }
 
@@ -22,7 +22,7 @@ namespace App.Layers
             {
                 if ((resourceMan == null))
                 {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("A.L", typeof(Resources2).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("A.L", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
