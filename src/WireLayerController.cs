@@ -23,9 +23,9 @@ namespace App.Layers
 
         private readonly WireManager manager = new WireManager();
 
-        public WireLayerController(GH_Canvas m)
+        public WireLayerController(GH_Canvas canvas)
         {
-            this.canvas = m ?? throw new ArgumentNullException("canvas");
+            this.canvas = canvas ?? throw new ArgumentNullException("canvas");
             this.canvas.MouseDown += new MouseEventHandler(this.OnMouseDown);
             this.canvas.MouseUp += new MouseEventHandler(this.OnMouseUp);
             this.canvas.KeyDown += new KeyEventHandler(this.OnKeyDown);
@@ -36,9 +36,9 @@ namespace App.Layers
         /// Only the left button records a press point. OnMouseUp and OnMouseDoubleClick compare
         /// against this point to tell a click from a drag.
         /// </summary>
-        private void OnMouseDown(object m, MouseEventArgs n)
+        private void OnMouseDown(object sender, MouseEventArgs e)
         {
-            if (n.Button != MouseButtons.Left)
+            if (e.Button != MouseButtons.Left)
             {
                 return;
             }
@@ -46,23 +46,22 @@ namespace App.Layers
             {
                 return;
             }
-            Point location = n.Location;
-            this.mouseDownLocation = location;
+            this.mouseDownLocation = e.Location;
             // Each left press checks whether the revision count has reached the unlock threshold.
             this.CheckUnlock();
         }
 
-        private void OnMouseUp(object m, MouseEventArgs n)
+        private void OnMouseUp(object sender, MouseEventArgs e)
         {
             if (this.canvas == null || this.canvas.Document == null)
             {
                 return;
             }
-            if (n.Button == MouseButtons.Left)
+            if (e.Button == MouseButtons.Left)
             {
                 // If the pointer moved between press and release, it was a drag, not a click. A
                 // drag clears the wire selection instead of toggling a wire.
-                if (!this.mouseDownLocation.Equals(n.Location))
+                if (!this.mouseDownLocation.Equals(e.Location))
                 {
                     this.manager.ClearSelection();
                     Instances.InvalidateCanvas();
@@ -71,7 +70,7 @@ namespace App.Layers
                 this.HandleWireAt(this.mouseDownLocation, true, false);
                 return;
             }
-            if (n.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right)
             {
                 // A right click does nothing unless layers exist and at least one wire is already
                 // selected. Otherwise the canvas keeps its normal context menu.
@@ -79,25 +78,25 @@ namespace App.Layers
                 {
                     return;
                 }
-                if (!this.manager.GetConnections().Any<WireConnection>())
+                if (!this.manager.GetConnections().Any())
                 {
                     return;
                 }
                 // This call only sets showLayerMenu when a wire lies under the pointer. The layer
                 // submenu then appears only over a hit.
-                this.HandleWireAt(n.Location, true, true);
+                this.HandleWireAt(e.Location, true, true);
                 if (this.showLayerMenu)
                 {
                     this.showLayerMenu = false;
-                    ToolStripDropDownMenu toolStripDropDownMenu = this.canvas.CanvasOldSchoolMenu();
-                    this.AppendLayerMenu(toolStripDropDownMenu);
-                    toolStripDropDownMenu.Show(this.canvas, n.Location);
+                    ToolStripDropDownMenu menu = this.canvas.CanvasOldSchoolMenu();
+                    this.AppendLayerMenu(menu);
+                    menu.Show(this.canvas, e.Location);
                     return;
                 }
             }
         }
 
-        private void OnMouseDoubleClick(object m, MouseEventArgs n)
+        private void OnMouseDoubleClick(object sender, MouseEventArgs e)
         {
             if (this.canvas == null || this.canvas.Document == null)
             {
@@ -105,7 +104,7 @@ namespace App.Layers
             }
             // A double-click must land on the same point as the last press. It then removes every
             // selected connection from the manager and leaves the actual wires connected.
-            if (n.Button == MouseButtons.Left && this.mouseDownLocation.Equals(n.Location))
+            if (e.Button == MouseButtons.Left && this.mouseDownLocation.Equals(e.Location))
             {
                 foreach (WireConnection current in this.manager.GetConnections().ToList())
                 {
@@ -117,11 +116,11 @@ namespace App.Layers
             }
         }
 
-        private void OnKeyDown(object m, KeyEventArgs n)
+        private void OnKeyDown(object sender, KeyEventArgs e)
         {
             // D tags the selection with the pending layer, and only while wire display is on. With
             // display off, D falls through to the else branch, which ignores it.
-            if (n.KeyCode == Keys.D && WireManager.IsWireVisible())
+            if (e.KeyCode == Keys.D && WireManager.IsWireVisible())
             {
                 if (!WireManager.GetPendingId().HasValue)
                 {
@@ -142,21 +141,20 @@ namespace App.Layers
             }
             else
             {
-                if (n.KeyCode != Keys.Delete && n.KeyCode != Keys.X)
+                if (e.KeyCode != Keys.Delete && e.KeyCode != Keys.X)
                 {
                     return;
                 }
                 // This list gathers every connection to drop from the manager. It holds the wires
                 // just disconnected plus any tagged connection that is now stale.
-                List<WireConnection> list = new List<WireConnection>();
-                List<WireConnection> list2 = this.manager.GetConnections().ToList<WireConnection>();
-                if (list2.Count > 0)
+                List<WireConnection> toRemove = new List<WireConnection>();
+                List<WireConnection> selected = this.manager.GetConnections().ToList();
+                if (selected.Count > 0)
                 {
-                    this.DisconnectWires(list2);
-                    list.AddRange(list2);
+                    this.DisconnectWires(selected);
+                    toRemove.AddRange(selected);
                 }
-                GH_Canvas activeCanvas = Instances.ActiveCanvas;
-                if (((activeCanvas != null) ? activeCanvas.Document : null) != null)
+                if (Instances.ActiveCanvas?.Document != null)
                 {
                     // A tag is stale if either end is gone, no longer belongs to a document, or
                     // the target no longer lists the source. Such tags are pruned even when
@@ -166,48 +164,48 @@ namespace App.Layers
                         WireConnection key = current.Key;
                         if (key.GetSource() == null || key.GetTarget() == null || key.GetSource().Attributes == null || key.GetSource().Attributes.GetTopLevel.DocObject.OnPingDocument() == null || key.GetTarget().Attributes == null || key.GetTarget().Attributes.GetTopLevel.DocObject.OnPingDocument() == null || !key.GetTarget().Sources.Contains(key.GetSource()))
                         {
-                            if (!list.Contains(key))
+                            if (!toRemove.Contains(key))
                             {
-                                list.Add(key);
+                                toRemove.Add(key);
                             }
                         }
                     }
                 }
-                if (list.Count > 0)
+                if (toRemove.Count > 0)
                 {
-                    this.manager.RemoveConnections(list);
+                    this.manager.RemoveConnections(toRemove);
                 }
                 this.manager.ClearSelection();
                 // The key is marked handled so the host does not also act on Delete or X.
-                n.Handled = true;
+                e.Handled = true;
                 Instances.InvalidateCanvas();
                 return;
             }
         }
 
         /// <summary>
-        /// m is a screen point. n means the action comes from a click. o means it comes from a
-        /// right click. With o set, nothing here changes the selection; it only arms the layer
-        /// menu.
+        /// location is a screen point. click means the action comes from a click. rightClick means
+        /// it comes from a right click. With rightClick set, nothing here changes the selection; it
+        /// only arms the layer menu.
         /// </summary>
-        private void HandleWireAt(PointF m, bool n = false, bool o = false)
+        private void HandleWireAt(PointF location, bool click = false, bool rightClick = false)
         {
             if (this.canvas == null || this.canvas.Document == null)
             {
                 return;
             }
-            IGH_Param iGH_Param = null;
-            IGH_Param iGH_Param2 = null;
-            PointF point = this.canvas.Viewport.UnprojectPoint(m);
+            IGH_Param source = null;
+            IGH_Param target = null;
+            PointF point = this.canvas.Viewport.UnprojectPoint(location);
             // The 10 is a hit tolerance in canvas units, applied after unprojecting from screen
             // space.
-            if (!this.canvas.Document.FindWireAt(point, 10f, ref iGH_Param, ref iGH_Param2))
+            if (!this.canvas.Document.FindWireAt(point, 10f, ref source, ref target))
             {
-                if (o)
+                if (rightClick)
                 {
                     return;
                 }
-                if (n)
+                if (click)
                 {
                     this.manager.ClearSelection();
                     Instances.InvalidateCanvas();
@@ -216,13 +214,13 @@ namespace App.Layers
             }
             else
             {
-                if (n && !o)
+                if (click && !rightClick)
                 {
                     // The Shift and Control state is read at release time and passed to ToggleWire
                     // as its two modifier flags.
-                    bool flag = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
-                    bool flag2 = (Control.ModifierKeys & Keys.Control) == Keys.Control;
-                    this.manager.ToggleWire(iGH_Param, iGH_Param2, flag, flag2);
+                    bool shift = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
+                    bool control = (Control.ModifierKeys & Keys.Control) == Keys.Control;
+                    this.manager.ToggleWire(source, target, shift, control);
                     Instances.InvalidateCanvas();
                     // Until auto-save is unlocked, each toggle adds one to the revision count.
                     // CheckUnlock compares this count against 1000.
@@ -232,7 +230,7 @@ namespace App.Layers
                     }
                     return;
                 }
-                if (n & o)
+                if (click && rightClick)
                 {
                     this.showLayerMenu = true;
                 }
@@ -244,13 +242,13 @@ namespace App.Layers
         /// All disconnects go into one undo record, so a single undo reconnects the whole batch.
         /// Pairs with a null end are skipped, and nothing happens without an active document.
         /// </summary>
-        public void DisconnectWires(List<WireConnection> m)
+        public void DisconnectWires(List<WireConnection> connections)
         {
-            if (m == null)
+            if (connections == null)
             {
                 return;
             }
-            List<WireConnection> list = m.ToList<WireConnection>();
+            List<WireConnection> list = connections.ToList();
             if (list.Count == 0)
             {
                 return;
@@ -260,20 +258,20 @@ namespace App.Layers
             {
                 return;
             }
-            GH_UndoRecord gH_UndoRecord = new GH_UndoRecord("Batch Disconnect Wires");
+            GH_UndoRecord undoRecord = new GH_UndoRecord("Batch Disconnect Wires");
             foreach (WireConnection current in list)
             {
                 if (current.GetSource() != null && current.GetTarget() != null)
                 {
                     // The undo action is recorded before the source is removed, capturing the pair
                     // by instance id. Undo re-adds the source and redo removes it again.
-                    gH_UndoRecord.AddAction(new WireConnectUndoAction(current.GetSource().InstanceGuid, current.GetTarget().InstanceGuid));
+                    undoRecord.AddAction(new WireConnectUndoAction(current.GetSource().InstanceGuid, current.GetTarget().InstanceGuid));
                     current.GetTarget().RemoveSource(current.GetSource());
                     current.GetTarget().ExpireSolution(true);
                 }
             }
             // The record is pushed even if every pair was skipped.
-            document.UndoServer.PushUndoRecord(gH_UndoRecord);
+            document.UndoServer.PushUndoRecord(undoRecord);
             document.NewSolution(false);
         }
 
@@ -288,108 +286,104 @@ namespace App.Layers
             }
         }
 
-        private void AppendLayerMenu(ToolStripDropDownMenu m)
+        private void AppendLayerMenu(ToolStripDropDownMenu menu)
         {
-            GH_DocumentObject.Menu_AppendSeparator(m);
-            ToolStripMenuItem toolStripMenuItem = GH_DocumentObject.Menu_AppendItem(m, "Elmero", null);
-            toolStripMenuItem.Image = Resources.LogoImage();
-            ToolStripMenuItem toolStripMenuItem2 = new ToolStripMenuItem(WireManager.IsWireVisible() ? "Enabled" : "Disabled")
+            GH_DocumentObject.Menu_AppendSeparator(menu);
+            ToolStripMenuItem elmeroMenuItem = GH_DocumentObject.Menu_AppendItem(menu, "Elmero", null);
+            elmeroMenuItem.Image = Resources.LogoImage();
+            ToolStripMenuItem visibilityMenuItem = new ToolStripMenuItem(WireManager.IsWireVisible() ? "Enabled" : "Disabled")
             {
                 Checked = WireManager.IsWireVisible()
             };
-            toolStripMenuItem2.Image = (WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage());
-            toolStripMenuItem2.CheckOnClick = false;
-            toolStripMenuItem2.Click += delegate (object s, EventArgs args)
+            visibilityMenuItem.Image = (WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage());
+            visibilityMenuItem.CheckOnClick = false;
+            visibilityMenuItem.Click += delegate (object s, EventArgs args)
             {
                 WireManager.SetWireVisible(!WireManager.IsWireVisible());
                 WireManager.GetInstance()?.RefreshWires();
                 Instances.ActiveCanvas?.Refresh();
-                toolStripMenuItem2.Text = (WireManager.IsWireVisible() ? "Enabled" : "Disabled");
-                toolStripMenuItem2.Checked = WireManager.IsWireVisible();
-                toolStripMenuItem2.Image = (WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage());
+                visibilityMenuItem.Text = (WireManager.IsWireVisible() ? "Enabled" : "Disabled");
+                visibilityMenuItem.Checked = WireManager.IsWireVisible();
+                visibilityMenuItem.Image = (WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage());
             };
-            toolStripMenuItem.DropDownItems.Add(toolStripMenuItem2);
-            toolStripMenuItem.DropDownItems.Add(new ToolStripSeparator());
-            bool flag = true;
+            elmeroMenuItem.DropDownItems.Add(visibilityMenuItem);
+            elmeroMenuItem.DropDownItems.Add(new ToolStripSeparator());
+            bool first = true;
             // The first layer in Wires is never listed, and neither is any layer named "Default
             // Layer".
-            using (Dictionary<Guid, LayerInfo>.ValueCollection.Enumerator enumerator = WireManager.Wires.Values.GetEnumerator())
+            foreach (LayerInfo layer in WireManager.Wires.Values)
             {
-                while (enumerator.MoveNext())
+                if (first || layer.Name == "Default Layer")
                 {
-                    LayerInfo layer = enumerator.Current;
-                    if (flag || layer.Name == "Default Layer")
+                    first = false;
+                }
+                else
+                {
+                    ToolStripMenuItem layerMenuItem = new ToolStripMenuItem(layer.Name)
                     {
-                        flag = false;
-                    }
-                    else
+                        Checked = (WireManager.GetPendingId() == layer.Id),
+                        Enabled = WireManager.IsWireVisible()
+                    };
+                    layerMenuItem.Click += delegate (object s, EventArgs args)
                     {
-                        ToolStripMenuItem valueMenuItem = new ToolStripMenuItem(layer.Name)
+                        if (!WireManager.IsWireVisible())
                         {
-                            Checked = (WireManager.GetPendingId() == layer.Id),
-                            Enabled = WireManager.IsWireVisible()
-                        };
-                        valueMenuItem.Click += delegate (object s, EventArgs args)
+                            return;
+                        }
+                        // Choosing a layer both makes it pending for later D presses and tags
+                        // the current selection with it right away.
+                        WireManager.SetPendingId(layer.Id);
+                        LayerInfo selected;
+                        if (WireManager.Wires.TryGetValue(WireManager.GetPendingId().Value, out selected))
                         {
-                            if (!WireManager.IsWireVisible())
-                            {
-                                return;
-                            }
-                            // Choosing a layer both makes it pending for later D presses and tags
-                            // the current selection with it right away.
-                            WireManager.SetPendingId(layer.Id);
-                            LayerInfo selected;
-                            if (WireManager.Wires.TryGetValue(WireManager.GetPendingId().Value, out selected))
-                            {
-                                this.manager.TagConnections(selected.Id);
-                                Instances.InvalidateCanvas();
-                            }
-                        };
-                        toolStripMenuItem.DropDownItems.Add(valueMenuItem);
-                    }
+                            this.manager.TagConnections(selected.Id);
+                            Instances.InvalidateCanvas();
+                        }
+                    };
+                    elmeroMenuItem.DropDownItems.Add(layerMenuItem);
                 }
             }
         }
 
         /// <summary>
-        /// Reloads the stored records for m. Records whose ends are missing or no longer wired are
+        /// Reloads the stored records for document. Records whose ends are missing or no longer wired are
         /// deleted and the state is saved. The rest are re-tagged one at a time.
         /// </summary>
-        public void RebuildWires(GH_Document m)
+        public void RebuildWires(GH_Document document)
         {
             // Suspension stays on for the whole rebuild and is released at the end. If any call in
             // between throws, it stays on.
             WireManager.SetSuspended(true);
             this.manager.ClearAll();
-            WireManager.LoadDocument(m);
-            List<string> list = new List<string>();
+            WireManager.LoadDocument(document);
+            List<string> staleKeys = new List<string>();
             foreach (KeyValuePair<string, WireRecord> current in WireManager.GetRecords())
             {
                 WireRecord value = current.Value;
-                IGH_Param iGH_Param = this.FindParam(m, value.SourceId);
-                IGH_Param iGH_Param2 = this.FindParam(m, value.TargetId);
-                if (iGH_Param == null || iGH_Param2 == null || !iGH_Param2.Sources.Contains(iGH_Param))
+                IGH_Param source = this.FindParam(document, value.SourceId);
+                IGH_Param target = this.FindParam(document, value.TargetId);
+                if (source == null || target == null || !target.Sources.Contains(source))
                 {
-                    list.Add(current.Key);
+                    staleKeys.Add(current.Key);
                 }
             }
-            if (list.Count > 0)
+            if (staleKeys.Count > 0)
             {
-                foreach (string current2 in list)
+                foreach (string key in staleKeys)
                 {
-                    WireManager.GetRecords().Remove(current2);
+                    WireManager.GetRecords().Remove(key);
                 }
                 WireManager.SaveState();
             }
-            foreach (KeyValuePair<string, WireRecord> current3 in WireManager.GetRecords())
+            foreach (KeyValuePair<string, WireRecord> current in WireManager.GetRecords())
             {
-                WireRecord value = current3.Value;
+                WireRecord value = current.Value;
                 // Records with no layer or with the active layer need no tag and are skipped.
-                if (!(value.LayerId == Guid.Empty) && !(value.LayerId == WireManager.GetActiveWireId()))
+                if (value.LayerId != Guid.Empty && value.LayerId != WireManager.GetActiveWireId())
                 {
-                    IGH_Param iGH_Param = this.FindParam(m, value.SourceId);
-                    IGH_Param iGH_Param2 = this.FindParam(m, value.TargetId);
-                    WireConnection item = new WireConnection(iGH_Param, iGH_Param2);
+                    IGH_Param source = this.FindParam(document, value.SourceId);
+                    IGH_Param target = this.FindParam(document, value.TargetId);
+                    WireConnection item = new WireConnection(source, target);
                     // TagConnections acts on the current Connections, so the list is reset to hold
                     // just this wire before each call. It is cleared again afterwards, leaving no
                     // selection behind.
@@ -407,39 +401,33 @@ namespace App.Layers
         /// Searches component inputs, then component outputs, then free-standing parameters. The
         /// first match by instance id wins, and null means no match.
         /// </summary>
-        private IGH_Param FindParam(GH_Document m, Guid n)
+        private IGH_Param FindParam(GH_Document document, Guid id)
         {
-            foreach (IGH_DocumentObject docObject in m.Objects)
+            foreach (IGH_DocumentObject docObject in document.Objects)
             {
-                IGH_Component iGH_Component = docObject as IGH_Component;
-                if (iGH_Component != null)
+                if (docObject is IGH_Component component)
                 {
-                    foreach (IGH_Param iGH_Param in iGH_Component.Params.Input)
+                    foreach (IGH_Param input in component.Params.Input)
                     {
-                        if (iGH_Param.InstanceGuid == n)
+                        if (input.InstanceGuid == id)
                         {
-                            return iGH_Param;
+                            return input;
                         }
                     }
-                    using (List<IGH_Param>.Enumerator enumerator3 = iGH_Component.Params.Output.GetEnumerator())
+                    foreach (IGH_Param output in component.Params.Output)
                     {
-                        while (enumerator3.MoveNext())
+                        if (output.InstanceGuid == id)
                         {
-                            IGH_Param iGH_Param2 = enumerator3.Current;
-                            if (iGH_Param2.InstanceGuid == n)
-                            {
-                                return iGH_Param2;
-                            }
+                            return output;
                         }
-                        // A component is never tested as a parameter itself, so the search moves
-                        // on to the next object.
-                        continue;
                     }
+                    // A component is never tested as a parameter itself, so the search moves
+                    // on to the next object.
+                    continue;
                 }
-                IGH_Param iGH_Param3 = docObject as IGH_Param;
-                if (iGH_Param3 != null && iGH_Param3.InstanceGuid == n)
+                if (docObject is IGH_Param param && param.InstanceGuid == id)
                 {
-                    return iGH_Param3;
+                    return param;
                 }
             }
             return null;
