@@ -46,17 +46,17 @@ namespace App.Layers
     }
     internal readonly struct WireConnection : IEquatable<WireConnection>
     {
-        private readonly IGH_Param Item1;
-        private readonly IGH_Param Item2;
+        private readonly IGH_Param source;
+        private readonly IGH_Param target;
         public IGH_Param GetSource()
-            => Item1;
+            => source;
         public IGH_Param GetTarget()
-            => Item2;
+            => target;
 
         public WireConnection(IGH_Param source, IGH_Param target)
         {
-            this.Item1 = source;
-            this.Item2 = target;
+            this.source = source;
+            this.target = target;
         }
 
         public bool Equals(WireConnection other)

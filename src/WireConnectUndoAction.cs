@@ -24,31 +24,31 @@ namespace App.Layers
             }
         }
 
-        public WireConnectUndoAction(Guid m, Guid n)
+        public WireConnectUndoAction(Guid sourceId, Guid targetId)
         {
-            this.sourceId = m;
-            this.targetId = n;
+            this.sourceId = sourceId;
+            this.targetId = targetId;
         }
 
         protected override void Internal_Undo(GH_Document doc)
         {
             // Parameters are looked up again by id on each undo or redo. If either end has been
             // deleted, the step does nothing.
-            IGH_Param iGH_Param = doc.FindParameter(this.sourceId);
-            IGH_Param iGH_Param2 = doc.FindParameter(this.targetId);
-            if (iGH_Param != null && iGH_Param2 != null)
+            IGH_Param source = doc.FindParameter(this.sourceId);
+            IGH_Param target = doc.FindParameter(this.targetId);
+            if (source != null && target != null)
             {
-                iGH_Param2.AddSource(iGH_Param);
+                target.AddSource(source);
             }
         }
 
         protected override void Internal_Redo(GH_Document doc)
         {
-            IGH_Param iGH_Param = doc.FindParameter(this.sourceId);
-            IGH_Param iGH_Param2 = doc.FindParameter(this.targetId);
-            if (iGH_Param != null && iGH_Param2 != null)
+            IGH_Param source = doc.FindParameter(this.sourceId);
+            IGH_Param target = doc.FindParameter(this.targetId);
+            if (source != null && target != null)
             {
-                iGH_Param2.RemoveSource(iGH_Param);
+                target.RemoveSource(source);
             }
         }
     }
