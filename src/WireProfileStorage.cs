@@ -61,7 +61,7 @@ namespace App.Layers
         /// <summary>
         /// Saves the global profile configurations to the profiles file.
         /// </summary>
-        public static void SaveProfile(WireProfile m)
+        public static void SaveProfile(WireProfile profile)
         {
             try
             {
@@ -71,12 +71,12 @@ namespace App.Layers
                 }
                 // Only Layers are written. The copy carries an empty Documents list, so
                 // per-document data never enters the JSON file.
-                WireProfile profile = new WireProfile()
+                WireProfile copy = new WireProfile()
                 {
-                    Layers = m.Layers,
+                    Layers = profile.Layers,
                     Documents = new List<DocumentWireProfile>()
                 };
-                string contents = JsonConvert.SerializeObject(profile, Formatting.Indented);
+                string contents = JsonConvert.SerializeObject(copy, Formatting.Indented);
                 File.WriteAllText(WireProfileStorage.ProfilesFile, contents);
             }
             catch (Exception ex)
@@ -118,9 +118,9 @@ namespace App.Layers
         /// <summary>
         /// Saves a single isolated document project to a modular .ghbin file.
         /// </summary>
-        public static void SaveDocumentPackage(DocumentWireProfile m)
+        public static void SaveDocumentPackage(DocumentWireProfile package)
         {
-            if (m == null || m.DocumentID == Guid.Empty)
+            if (package == null || package.DocumentID == Guid.Empty)
             {
                 return;
             }
@@ -132,16 +132,16 @@ namespace App.Layers
                 }
                 // The file is named after the document id, for example "<guid>.ghbin". An empty id
                 // returns early, so no such file is written for it.
-                string path = Path.Combine(WireProfileStorage.ProjectsFolder, $"{m.DocumentID}.ghbin");
+                string path = Path.Combine(WireProfileStorage.ProjectsFolder, $"{package.DocumentID}.ghbin");
                 GH_LooseChunk ghLooseChunk = new GH_LooseChunk("WirezzIsolatedDocumentPackage");
-                ghLooseChunk.SetGuid("DocumentID", m.DocumentID);
-                ghLooseChunk.SetString("DocumentName", m.DocumentName);
+                ghLooseChunk.SetGuid("DocumentID", package.DocumentID);
+                ghLooseChunk.SetString("DocumentName", package.DocumentName);
                 // Records are stored as indexed items 0 to count-1 under Source, Target and
                 // LayerID. LoadDocumentPackage reads them back using the same names.
-                ghLooseChunk.SetInt32("ConnectionCount", m.Connections.Count);
-                for (int i = 0; i < m.Connections.Count; i++)
+                ghLooseChunk.SetInt32("ConnectionCount", package.Connections.Count);
+                for (int i = 0; i < package.Connections.Count; i++)
                 {
-                    WireRecord record = m.Connections[i];
+                    WireRecord record = package.Connections[i];
                     ghLooseChunk.SetGuid("Source", i, record.SourceId);
                     ghLooseChunk.SetGuid("Target", i, record.TargetId);
                     ghLooseChunk.SetGuid("LayerID", i, record.LayerId);
@@ -158,18 +158,18 @@ namespace App.Layers
         /// <summary>
         /// Loads a standalone modular isolated document project file.
         /// </summary>
-        public static DocumentWireProfile LoadDocumentPackage(Guid m)
+        public static DocumentWireProfile LoadDocumentPackage(Guid documentId)
         {
-            string path = Path.Combine(WireProfileStorage.ProjectsFolder, $"{m}.ghbin");
+            string path = Path.Combine(WireProfileStorage.ProjectsFolder, $"{documentId}.ghbin");
             if (!File.Exists(path))
             {
                 return null;
             }
             try
             {
-                byte[] array = File.ReadAllBytes(path);
+                byte[] bytes = File.ReadAllBytes(path);
                 GH_LooseChunk ghLooseChunk = new GH_LooseChunk("WirezzIsolatedDocumentPackage");
-                ghLooseChunk.Deserialize_Binary(array);
+                ghLooseChunk.Deserialize_Binary(bytes);
                 DocumentWireProfile package = new DocumentWireProfile
                 {
                     DocumentID = ghLooseChunk.GetGuid("DocumentID"),
@@ -200,7 +200,7 @@ namespace App.Layers
             }
         }
 
-        internal static void SaveCounter(int m)
+        internal static void SaveCounter(int count)
         {
             try
             {
@@ -210,7 +210,7 @@ namespace App.Layers
                 }
                 // The decimal text of the count is XORed byte by byte with XorKey, cycling the key
                 // by index. LoadCounter applies the same XOR to restore it.
-                byte[] bytes = Encoding.UTF8.GetBytes(m.ToString());
+                byte[] bytes = Encoding.UTF8.GetBytes(count.ToString());
                 for (int i = 0; i < bytes.Length; i++)
                 {
                     bytes[i] = (byte)(bytes[i] ^ WireProfileStorage.XorKey[i % WireProfileStorage.XorKey.Length]);
@@ -230,14 +230,14 @@ namespace App.Layers
                 {
                     return 0;
                 }
-                byte[] array = File.ReadAllBytes(WireProfileStorage.CounterFile);
-                for (int i = 0; i < array.Length; i++)
+                byte[] bytes = File.ReadAllBytes(WireProfileStorage.CounterFile);
+                for (int i = 0; i < bytes.Length; i++)
                 {
-                    array[i] = (byte)(array[i] ^ WireProfileStorage.XorKey[i % WireProfileStorage.XorKey.Length]);
+                    bytes[i] = (byte)(bytes[i] ^ WireProfileStorage.XorKey[i % WireProfileStorage.XorKey.Length]);
                 }
                 int result;
                 // A missing file, a read error, or text that does not parse all yield 0.
-                if (int.TryParse(Encoding.UTF8.GetString(array), out result))
+                if (int.TryParse(Encoding.UTF8.GetString(bytes), out result))
                 {
                     return result;
                 }
@@ -251,14 +251,14 @@ namespace App.Layers
         /// <summary>
         /// Deletes a specific standalone document project file.
         /// </summary>
-        public static void DeleteDocumentPackage(Guid m)
+        public static void DeleteDocumentPackage(Guid documentId)
         {
-            string path = Path.Combine(WireProfileStorage.ProjectsFolder, $"{m}.ghbin");
+            string path = Path.Combine(WireProfileStorage.ProjectsFolder, $"{documentId}.ghbin");
             if (File.Exists(path))
             {
                 // File.Delete errors are not caught here and reach the caller.
                 File.Delete(path);
-                Rhino.RhinoApp.WriteLine($"[Wirezz] Purged layout package file permanently from disk: {m}.ghbin");
+                Rhino.RhinoApp.WriteLine($"[Wirezz] Purged layout package file permanently from disk: {documentId}.ghbin");
             }
         }
 
