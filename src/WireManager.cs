@@ -314,13 +314,12 @@ namespace App.Layers
         /// </summary>
         private void AddPainter(IGH_Param source, IGH_Param target, Guid layerId, Color color, int width)
         {
-            GH_TagArtist_WirePainter painter;
-            if (!Wires.TryGetValue(layerId, out var value))
+            if (!Wires.TryGetValue(layerId, out _))
             {
                 return;
             }
 
-            painter = new GH_TagArtist_WirePainter(source, target, color, width);
+            var painter = new GH_TagArtist_WirePainter(source, target, color, width);
             this.painters.Add(painter);
             Instances.ActiveCanvas.AddTagArtist(painter);
         }
@@ -383,7 +382,7 @@ namespace App.Layers
                 var targetId = wire.GetTarget().InstanceGuid;
                 var key = BuildWireKey(sourceId, targetId);
 
-                if (this.ConnectionTags.TryGetValue(wire, out var existingPidNullable) && existingPidNullable == activePresetGuid)
+                if (this.ConnectionTags.TryGetValue(wire, out var existingLayerId) && existingLayerId == activePresetGuid)
                 {
                     toRemove.Add(wire);
                     RemoveConnections(toRemove);
@@ -400,9 +399,9 @@ namespace App.Layers
                     // source and target guids, so the assignment survives reloading the document.
                     this.ConnectionTags[wire] = activePresetGuid;
 
-                    if (GetRecords().TryGetValue(key, out var exist))
+                    if (GetRecords().TryGetValue(key, out var record))
                     {
-                        exist.LayerId = activePresetGuid;
+                        record.LayerId = activePresetGuid;
                     }
                     else
                     {
@@ -451,10 +450,10 @@ namespace App.Layers
         {
             this.Connections.Remove(connection);
             this.ConnectionTags.Remove(connection);
-            var text = BuildWireKey(connection.GetSource().InstanceGuid, connection.GetTarget().InstanceGuid);
-            if (GetRecords().ContainsKey(text))
+            var key = BuildWireKey(connection.GetSource().InstanceGuid, connection.GetTarget().InstanceGuid);
+            if (GetRecords().ContainsKey(key))
             {
-                GetRecords().Remove(text);
+                GetRecords().Remove(key);
                 if (!IsSuspended())
                 {
                     SaveState();
@@ -527,10 +526,10 @@ namespace App.Layers
                         // Restore the original width of the preset
                         individualPreset.Width = originalStyle;
                     }
-                    else if (IsRandomColorMode() && Wires.TryGetValue(presetGuid, out var syncPreset))
+                    else if (IsRandomColorMode() && Wires.TryGetValue(presetGuid, out var randomPreset))
                     {
                         // Random colour mode: replace the preset's colour for this wire
-                        var originalColor = syncPreset.Color;
+                        var originalColor = randomPreset.Color;
                         // Each wire gets a fresh colour on every refresh, so random-mode colours
                         // change whenever RefreshWires runs. The layer's own colour is restored
                         // after the draw, so the random value is never saved.
@@ -540,13 +539,13 @@ namespace App.Layers
                         // The alpha of 150 out of 255 leaves the random colours partly
                         // transparent, so overlapping wires stay readable.
                         int alpha = 150; // 150 out of 255 gives ~59% opacity
-                        syncPreset.Color = Color.FromArgb(alpha, r, g, b);
+                        randomPreset.Color = Color.FromArgb(alpha, r, g, b);
 
                         // Draw the wire with this temporary random color
                         this.DrawWire(wire, presetGuid);
 
                         // Restore the preset's original color for the next draw cycle
-                        syncPreset.Color = originalColor;
+                        randomPreset.Color = originalColor;
                     }
                     else
                     {
