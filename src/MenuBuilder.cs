@@ -17,8 +17,8 @@ namespace App.Layers
 
         public static void InsertMenu(GH_DocumentEditor editor)
         {
-            if (((Form)editor)?.MainMenuStrip == null) return;
-            MenuStrip menuStrip = ((Form)editor).MainMenuStrip;
+            if (editor?.MainMenuStrip == null) return;
+            MenuStrip menuStrip = editor.MainMenuStrip;
 
             foreach (ToolStripItem item in menuStrip.Items)
             {
@@ -100,7 +100,7 @@ namespace App.Layers
                 return;
             }
 
-            ToolStripMenuItem m_Display = new ToolStripMenuItem("Toggle Display", null, (sender, e) =>
+            ToolStripMenuItem displayItem = new ToolStripMenuItem("Toggle Display", null, (sender, e) =>
             {
                 WireManager.SetWireVisible(!WireManager.IsWireVisible());
 
@@ -117,12 +117,11 @@ namespace App.Layers
                 Instances.ActiveCanvas?.Refresh();
             })
             {
-                Checked = (WireManager.IsWireVisible())
+                Checked = WireManager.IsWireVisible()
             };
-            m_Display.Image = WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage();
+            displayItem.Image = WireManager.IsWireVisible() ? Resources.ToggleOnImage() : Resources.ToggleOffImage();
 
-            ToolStripMenuItem m_Display2 = m_Display;
-            rootMenu.DropDownItems.Add(m_Display2);
+            rootMenu.DropDownItems.Add(displayItem);
 
             // Removing the handler before adding it keeps a single subscription, since every
             // licensed rebuild passes here again on the same root item.
@@ -143,29 +142,29 @@ namespace App.Layers
                 {
                     mi.Checked = WireManager.IsRandomColorMode();
                 }
-            }) is ToolStripMenuItem m_AutoLock)
+            }) is ToolStripMenuItem funModeItem)
             {
-                m_AutoLock.Checked = WireManager.IsRandomColorMode();
+                funModeItem.Checked = WireManager.IsRandomColorMode();
                 // FunMode can only be used while auto-save is enabled; the item is also handed to
                 // WireManager so its state can be updated from there.
-                m_AutoLock.Enabled = WireManager.IsAutoSaveEnabled();
-                WireManager.SetToggleMenuItem(m_AutoLock);
+                funModeItem.Enabled = WireManager.IsAutoSaveEnabled();
+                WireManager.SetToggleMenuItem(funModeItem);
             }
 
             rootMenu.DropDownItems.Add(new ToolStripSeparator());
 
-            ToolStripMenuItem sm_Info = new ToolStripMenuItem("Registry");
+            ToolStripMenuItem registryMenu = new ToolStripMenuItem("Registry");
             // With no network interface available, the readme and licence are shown from embedded
             // text; otherwise the online pages open in the default browser.
             if (!NetworkInterface.GetIsNetworkAvailable())
             {
-                sm_Info.DropDownItems.Add("Readme", null, (sender, e) =>
+                registryMenu.DropDownItems.Add("Readme", null, (sender, e) =>
                 {
                     string text = Resources.ReadmeText();
                     ShowDocument("Plugin README Guide", text);
                 });
 
-                sm_Info.DropDownItems.Add("License", null, (sender, e) =>
+                registryMenu.DropDownItems.Add("License", null, (sender, e) =>
                 {
                     string text = Resources.LicenseText();
                     ShowDocument("Software License Agreement", text);
@@ -173,7 +172,7 @@ namespace App.Layers
             }
             else
             {
-                sm_Info.DropDownItems.Add("Readme", null, (sender, e) =>
+                registryMenu.DropDownItems.Add("Readme", null, (sender, e) =>
                 {
                     var startInfo = new ProcessStartInfo
                     {
@@ -185,7 +184,7 @@ namespace App.Layers
                     Process.Start(startInfo);
                 });
 
-                sm_Info.DropDownItems.Add("License", null, (sender, e) =>
+                registryMenu.DropDownItems.Add("License", null, (sender, e) =>
                 {
                     var startInfo = new ProcessStartInfo
                     {
@@ -196,9 +195,9 @@ namespace App.Layers
                 });
             }
 
-            sm_Info.DropDownItems.Add(new ToolStripSeparator());
+            registryMenu.DropDownItems.Add(new ToolStripSeparator());
 
-            sm_Info.DropDownItems.Add(Messages.CheckLicenseLabel(), null, async (sender, e) =>
+            registryMenu.DropDownItems.Add(Messages.CheckLicenseLabel(), null, async (sender, e) =>
             {
                 {
                     // The check item is disabled while verification is awaited to prevent
@@ -268,7 +267,7 @@ namespace App.Layers
                 }
             });
 
-            rootMenu.DropDownItems.Add(sm_Info);
+            rootMenu.DropDownItems.Add(registryMenu);
             ApplyPadding();
         }
 
@@ -276,9 +275,9 @@ namespace App.Layers
         {
             // Padding of 3 pixels above and below is applied to every top-level entry after each
             // rebuild, since all items are recreated.
-            foreach (object entry in rootMenu.DropDownItems)
+            foreach (ToolStripItem entry in rootMenu.DropDownItems)
             {
-                ((ToolStripItem)entry).Padding = new Padding(0, 3, 0, 3);
+                entry.Padding = new Padding(0, 3, 0, 3);
             }
         }
 
