@@ -153,7 +153,7 @@ namespace App.Layers
                     ColorBox = CreateColorImage(layer.Color),
                     Name = layer.Name,
                     IsActive = isFirst ? null : layer.Id == WireManager.GetPendingId(),
-                    Weight = layer.Weight
+                    Weight = layer.Width
                 });
 
                 isFirst = false;
@@ -232,7 +232,7 @@ namespace App.Layers
         {
             // Eto's FromArgb takes red, green, blue, then alpha, unlike System.Drawing's
             // alpha-first order.
-            var layerAvaColor = Eto.Drawing.Color.FromArgb(
+            var etoColor = Eto.Drawing.Color.FromArgb(
                 layerColor.R,
                 layerColor.G,
                 layerColor.B,
@@ -242,7 +242,7 @@ namespace App.Layers
 
             using (var graphics = new Eto.Drawing.Graphics(colorImage))
             {
-                using (var brush = new SolidBrush(layerAvaColor))
+                using (var brush = new SolidBrush(etoColor))
                 {
                     graphics.FillRectangle(brush, new Eto.Drawing.RectangleF(0, 0, 14, 14));
                 }
@@ -355,19 +355,19 @@ namespace App.Layers
 
                 if (i < this.rows.Count)
                 {
-                    var firstRow = this.rows[i];
+                    var row = this.rows[i];
                     // When a row has no matching layer in WireManager, only the row is updated, so
                     // the grid and the saved state can show different values.
-                    if (WireManager.Wires.TryGetValue(firstRow.UniqueId, out LayerInfo l))
+                    if (WireManager.Wires.TryGetValue(row.UniqueId, out LayerInfo layer))
                     {
-                        l.Name = layerData.Name;
-                        l.Color = layerData.Color;
-                        l.Weight = layerData.Weight;
+                        layer.Name = layerData.Name;
+                        layer.Color = layerData.Color;
+                        layer.Width = layerData.Weight;
                     }
 
-                    firstRow.Name = layerData.Name;
-                    firstRow.ColorBox = CreateColorImage(layerData.Color);
-                    firstRow.Weight = layerData.Weight;
+                    row.Name = layerData.Name;
+                    row.ColorBox = CreateColorImage(layerData.Color);
+                    row.Weight = layerData.Weight;
                     continue;
                 }
 
@@ -470,9 +470,9 @@ namespace App.Layers
                     return;
                 }
 
-                if (e.Column == 1 && WireManager.Wires.TryGetValue(layerViewModel.UniqueId, out LayerInfo u))
+                if (e.Column == 1 && WireManager.Wires.TryGetValue(layerViewModel.UniqueId, out LayerInfo layer))
                 {
-                    u.Name = layerViewModel.Name;
+                    layer.Name = layerViewModel.Name;
                 }
 
                 // Only a row switched on becomes the pending layer; switching a row off changes no
@@ -503,12 +503,10 @@ namespace App.Layers
                         this.isUpdating = false;
                     }
 
-                    var dataStore = this.rows;
-
                     // The grid is rebound directly, not through RefreshGrid, so the rebind still
                     // happens while RefreshGrid could be blocked by isUpdating.
                     this.grid.DataStore = null;
-                    this.grid.DataStore = dataStore;
+                    this.grid.DataStore = this.rows;
 
                     this.SaveState();
                 }

@@ -25,10 +25,6 @@ namespace App.Layers
         public Color Color { get; set; }
         public int Width { get; set; }
 
-        /// <summary>The layer settings dialog's name for Width.</summary>
-        [Newtonsoft.Json.JsonIgnore]
-        public int Weight { get => Width; set => Width = value; }
-
         public LayerInfo(string name, Color color, int width)
         {
             Id = Guid.NewGuid();
