@@ -314,7 +314,7 @@ namespace App.Layers
         /// </summary>
         private void AddPainter(IGH_Param source, IGH_Param target, Guid layerId, Color color, int width)
         {
-            if (!Wires.TryGetValue(layerId, out _))
+            if (!Wires.ContainsKey(layerId))
             {
                 return;
             }
